@@ -11,7 +11,6 @@ using RestSharp;
 
 using Newtonsoft.Json.Linq;
 
-using GST3B.Utilties;
 using System.Reflection;
 
 namespace Integration {

@@ -1,0 +1,137 @@
+// Stand-in host for the outside services the Integration library calls. One HttpListener on
+// 127.0.0.1 serves every stand-in under its own path prefix; it is not any service's real server.
+using System;
+using System.Collections.Generic;
+using System.Collections.Specialized;
+using System.IO;
+using System.Net;
+using System.Net.Http;
+using System.Net.Http.Headers;
+using System.Text;
+using System.Threading;
+
+namespace Stubs
+{
+    /// <summary>
+    /// A file that came with a multipart post.
+    /// </summary>
+    public class StubFile
+    {
+        public string Field;
+        public string Name;
+        public byte[] Data;
+    }
+
+    public class StubServer : IDisposable
+    {
+        public readonly WhatsAppStub WhatsApp = new WhatsAppStub();
+
+        private readonly HttpListener listener = new HttpListener();
+
+        public StubServer(int port)
+        {
+            listener.Prefixes.Add("http://127.0.0.1:" + port + "/");
+        }
+
+        /// <summary>
+        /// Starts listening and serves requests one at a time on a background thread.
+        /// </summary>
+        public void Start()
+        {
+            listener.Start();
+            new Thread(Serve) { IsBackground = true }.Start();
+        }
+
+        public void Dispose()
+        {
+            listener.Close();
+        }
+
+        private void Serve()
+        {
+            while (listener.IsListening)
+            {
+                HttpListenerContext context;
+                try
+                {
+                    context = listener.GetContext();
+                }
+                catch (Exception)
+                {
+                    return;
+                }
+                int status = 200;
+                string body;
+                try
+                {
+                    body = Route(context.Request);
+                    if (body == null)
+                    {
+                        status = 404;
+                        body = "{\"error\":\"no such path\"}";
+                    }
+                }
+                catch (Exception ex)
+                {
+                    status = 500;
+                    body = "{\"error\":\"" + ex.Message.Replace("\"", "'") + "\"}";
+                }
+                byte[] bytes = Encoding.UTF8.GetBytes(body);
+                context.Response.StatusCode = status;
+                context.Response.ContentType = "application/json; charset=utf-8";
+                context.Response.ContentLength64 = bytes.Length;
+                context.Response.OutputStream.Write(bytes, 0, bytes.Length);
+                context.Response.Close();
+            }
+        }
+
+        private string Route(HttpListenerRequest request)
+        {
+            string path = request.Url.AbsolutePath;
+            if (path.StartsWith("/whatsapp/"))
+            {
+                return WhatsApp.Handle(request);
+            }
+            return null;
+        }
+
+        /// <summary>
+        /// Reads a url-encoded or multipart form post; the files of a multipart post go to files.
+        /// </summary>
+        public static NameValueCollection ReadForm(HttpListenerRequest request, List<StubFile> files)
+        {
+            HttpContent content = new StreamContent(request.InputStream);
+            content.Headers.ContentType = MediaTypeHeaderValue.Parse(request.ContentType);
+            if (!content.IsMimeMultipartContent())
+            {
+                return content.ReadAsFormDataAsync().Result;
+            }
+            NameValueCollection form = new NameValueCollection();
+            foreach (HttpContent part in content.ReadAsMultipartAsync().Result.Contents)
+            {
+                ContentDispositionHeaderValue disposition = part.Headers.ContentDisposition;
+                string name = disposition.Name.Trim('"');
+                if (disposition.FileName == null)
+                {
+                    form.Add(name, part.ReadAsStringAsync().Result);
+                }
+                else
+                {
+                    files.Add(new StubFile { Field = name, Name = disposition.FileName.Trim('"'), Data = part.ReadAsByteArrayAsync().Result });
+                }
+            }
+            return form;
+        }
+
+        /// <summary>
+        /// The request body as UTF-8 text.
+        /// </summary>
+        public static string ReadBody(HttpListenerRequest request)
+        {
+            using (StreamReader reader = new StreamReader(request.InputStream, Encoding.UTF8))
+            {
+                return reader.ReadToEnd();
+            }
+        }
+    }
+}
