@@ -26,9 +26,36 @@ namespace Example
                     });
                     Console.WriteLine("SendWhatsAppMessage returned (it gives back nothing; see the stand-in for what arrived)");
                     return 0;
+                case "expressgst-otp":
+                    if (args.Length < 3) break;
+                    return Print(ExpressGSTIntegration.GetOTPForSignup(args[1], args[2]));
+                case "expressgst-signup":
+                    if (args.Length < 8) break;
+                    return Print(ExpressGSTIntegration.Signup(new ExpressGSTIntegration.IntegrationSetup { mobile_no = args[1], email = args[2], full_name = args[3], password = args[4] }, args[5], args[6], args[7]));
+                case "expressgst-login":
+                    if (args.Length < 3) break;
+                    return Print(ExpressGSTIntegration.Login(args[1], args[2]));
+                case "expressgst-captcha":
+                    if (args.Length < 2) break;
+                    return Print(ExpressGSTIntegration.Captcha(args[1]));
+                case "expressgst-company":
+                    if (args.Length < 6) break;
+                    return Print(ExpressGSTIntegration.GetCompanyID(args[1], args[2], args[3], args[4], args[5]));
+                case "expressgst-gstr1":
+                    if (args.Length < 6) break;
+                    return Print(ExpressGSTIntegration.UploadGSTR1(args[1], int.Parse(args[2]), int.Parse(args[3]), args[4], args[5]));
+                case "expressgst-gstr2":
+                    if (args.Length < 6) break;
+                    return Print(ExpressGSTIntegration.UploadGSTR2(args[1], int.Parse(args[2]), int.Parse(args[3]), args[4], args[5]));
             }
             Console.WriteLine("usage: Example.exe JOB ARGS...");
             Console.WriteLine("  whatsapp URL USER PASSWORD PHONES MESSAGE [FILE...]");
+            Console.WriteLine("  expressgst-otp MOBILE EMAIL");
+            Console.WriteLine("  expressgst-signup MOBILE EMAIL FULL_NAME PASSWORD OTP OTP_ID ORGANIZATION");
+            Console.WriteLine("  expressgst-login MOBILE PASSWORD");
+            Console.WriteLine("  expressgst-captcha TOKEN");
+            Console.WriteLine("  expressgst-company GST_USER GST_PASSWORD GPC_ID CAPTCHA_TEXT TOKEN");
+            Console.WriteLine("  expressgst-gstr1|expressgst-gstr2 COMPANY_ID YEAR MONTH FILE TOKEN");
             return 1;
         }
 

@@ -6,6 +6,7 @@ using System.Net;
 using System.IO;
 using System.Dynamic;
 using System.Web;
+using System.Configuration;
 
 using RestSharp;
 
@@ -37,11 +38,12 @@ namespace Integration {
             SignupOTP = 0, VerifyOTP = 1, Signup = 2, Login = 3, Captcha = 4, CompanyCreation = 5, GSTR1Upload = 6, GSTR2Upload = 7
         };
         /// <summary>
-        /// Maps each call type to its endpoint under one base address; an unmapped type gives an
-        /// empty URL, which WebRequest.Create rejects.
+        /// Maps each call type to its endpoint under one base address (appSettings ExpressGSTURL,
+        /// else the service's own); an unmapped type gives an empty URL, which WebRequest.Create
+        /// rejects.
         /// </summary>
         private static string GetURL(url_type urltype) {
-            string urlBase = "https://ab-app.expressgst.com/api/v1";
+            string urlBase = ConfigurationManager.AppSettings["ExpressGSTURL"] ?? "https://ab-app.expressgst.com/api/v1";
             switch (urltype) {
                 case url_type.Login:
                     return urlBase + "/auth/login";

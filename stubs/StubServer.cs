@@ -25,6 +25,7 @@ namespace Stubs
     public class StubServer : IDisposable
     {
         public readonly WhatsAppStub WhatsApp = new WhatsAppStub();
+        public readonly ExpressGstStub ExpressGst = new ExpressGstStub();
 
         private readonly HttpListener listener = new HttpListener();
 
@@ -91,6 +92,10 @@ namespace Stubs
             if (path.StartsWith("/whatsapp/"))
             {
                 return WhatsApp.Handle(request);
+            }
+            if (path.StartsWith(ExpressGstStub.Prefix))
+            {
+                return ExpressGst.Handle(request);
             }
             return null;
         }
