@@ -47,6 +47,9 @@ namespace Example
                 case "expressgst-gstr2":
                     if (args.Length < 6) break;
                     return Print(ExpressGSTIntegration.UploadGSTR2(args[1], int.Parse(args[2]), int.Parse(args[3]), args[4], args[5]));
+                case "gsp-search":
+                    if (args.Length < 2) break;
+                    return Print(GSPIntegrationService.TaxPro.SearchTaxPayer(args[1]));
             }
             Console.WriteLine("usage: Example.exe JOB ARGS...");
             Console.WriteLine("  whatsapp URL USER PASSWORD PHONES MESSAGE [FILE...]");
@@ -56,6 +59,7 @@ namespace Example
             Console.WriteLine("  expressgst-captcha TOKEN");
             Console.WriteLine("  expressgst-company GST_USER GST_PASSWORD GPC_ID CAPTCHA_TEXT TOKEN");
             Console.WriteLine("  expressgst-gstr1|expressgst-gstr2 COMPANY_ID YEAR MONTH FILE TOKEN");
+            Console.WriteLine("  gsp-search GSTIN");
             return 1;
         }
 

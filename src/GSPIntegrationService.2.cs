@@ -6,7 +6,6 @@ using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Web;
 using System.Web.Script.Serialization;
-using MWSClientCsRuntime;
 using Newtonsoft.Json;
 using RestSharp;
 namespace Integration {

@@ -1,35 +1,12 @@
-using Integration.Models;
-using Integration.Util.Amazon;
-using Integration.Util.BlueDart;
-using Integration.Util.API;
+using System;
+using System.Configuration;
+using System.Runtime.Serialization;
 using System.Linq;
-using Integration.Marketplaces.Util;
-using Integration.Models.BlueDart;
-using Integration.Models.TaxProModels;
-using Integration.Providers.Biz2Credit;
-using Integration.Models.Requests;
-using Integration.Models.Responses;
 using System.Data;
 using System.Net;
-using Integration.Models.PaytmModels;
-using Integration.Marketplace.Flipkart;
-using Integration.Models.Shiprocket.General;
-using Integration.Models.Shiprocket;
-using Integration.API.CommonMethods;
-using Integration.Models.Bazaar;
-using Integration.Util.Email;
-using Integration.Util.DataBaseManager;
-using Integration.API.SaleOrders;
-using Integration.Util.API.Controllers;
-using Integration.Util.API.Models;
 using System.Threading;
-using Integration.Amazon;
 using Newtonsoft.Json;
-using Integration.Storage;
-using Integration.Job.Storage;
-using VelnoVio_API.Controllers;
 using System.IO;
-using Integration.Integration.ViewModels;
 using Newtonsoft.Json.Linq;
 using System.Net.Http;
 using System.Text;
@@ -40,6 +17,59 @@ namespace Integration
     {
         public partial class TaxPro
         {
+            public enum urlType
+            {
+                SearchTaxPayer
+            }
+
+            public enum requestType
+            {
+                Get,
+                Post
+            }
+
+            /// <summary>
+            /// Builds the GSP address for a call from the appSettings GSPBaseURL, GSPAspId and
+            /// GSPAspPassword; text beginning "Error" when a setting it needs is missing. The seven
+            /// strings after gst_no are the other calls' parts and stay blank for the search.
+            /// </summary>
+            private static string getUrl(urlType urltype, string gst_no, string extra1, string extra2, string extra3, string extra4, string extra5, string extra6, string extra7)
+            {
+                string baseUrl = ConfigurationManager.AppSettings["GSPBaseURL"];
+                string aspId = ConfigurationManager.AppSettings["GSPAspId"];
+                string aspPassword = ConfigurationManager.AppSettings["GSPAspPassword"];
+                if (string.IsNullOrWhiteSpace(baseUrl) || string.IsNullOrWhiteSpace(aspId) || string.IsNullOrWhiteSpace(aspPassword))
+                {
+                    return "Error: appSettings GSPBaseURL, GSPAspId and GSPAspPassword are required";
+                }
+                return baseUrl.TrimEnd('/') + "/search?aspid=" + Uri.EscapeDataString(aspId) + "&password=" + Uri.EscapeDataString(aspPassword)
+                    + "&Action=TP&Gstin=" + Uri.EscapeDataString(gst_no ?? "");
+            }
+
+            /// <summary>
+            /// Gives the response text: a GET for requestType.Get, else a POST of dataString. A
+            /// failed request comes back as text beginning "POSTERROR:".
+            /// </summary>
+            private static string postData(string url, string dataString, requestType rtype)
+            {
+                try
+                {
+                    if (rtype == requestType.Get)
+                    {
+                        using (WebClient client = new WebClient())
+                        {
+                            client.Encoding = Encoding.UTF8;
+                            return client.DownloadString(url);
+                        }
+                    }
+                    return Encoding.UTF8.GetString(postDataGetByteArray(url, dataString, rtype));
+                }
+                catch (Exception ex)
+                {
+                    return "POSTERROR:" + ex.Message;
+                }
+            }
+
             /// <summary>
             /// Posts dataString and returns the whole response body as bytes; rtype is not read
             /// here.
@@ -96,6 +126,37 @@ namespace Integration
 
 
 
+
+            [DataContract]
+            public class SearchTaxPayerResponse
+            {
+                [DataMember]
+                public string description;
+                [DataMember]
+                public string company_name;
+                [DataMember]
+                public string contact_person;
+                [DataMember]
+                public string gstin;
+                [DataMember]
+                public string reg_date;
+                [DataMember]
+                public string status;
+                [DataMember]
+                public string gst_type;
+                [DataMember]
+                public string address;
+                [DataMember]
+                public string state_code;
+                [DataMember]
+                public string state_id;
+                [DataMember]
+                public string city;
+                [DataMember]
+                public string pincode;
+                [DataMember]
+                public string pan;
+            }
         }
     }
 }

@@ -26,6 +26,7 @@ namespace Stubs
     {
         public readonly WhatsAppStub WhatsApp = new WhatsAppStub();
         public readonly ExpressGstStub ExpressGst = new ExpressGstStub();
+        public readonly GspStub Gsp = new GspStub();
 
         private readonly HttpListener listener = new HttpListener();
 
@@ -96,6 +97,10 @@ namespace Stubs
             if (path.StartsWith(ExpressGstStub.Prefix))
             {
                 return ExpressGst.Handle(request);
+            }
+            if (path.StartsWith(GspStub.Prefix))
+            {
+                return Gsp.Handle(request);
             }
             return null;
         }
