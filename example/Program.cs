@@ -50,6 +50,16 @@ namespace Example
                 case "gsp-search":
                     if (args.Length < 2) break;
                     return Print(GSPIntegrationService.TaxPro.SearchTaxPayer(args[1]));
+                case "icici-status":
+                    if (args.Length < 6) break;
+                    return Print(BankIntegration.ICICI.Payment_TransactionStatus(args.Skip(5).Select(id => new BankIntegration.ICICI.PaymentTransactionRequest
+                    {
+                        Agregator = args[1],
+                        corp_id = args[2],
+                        user_id = args[3],
+                        urn = args[4],
+                        transaction_id = id
+                    }).ToList()));
             }
             Console.WriteLine("usage: Example.exe JOB ARGS...");
             Console.WriteLine("  whatsapp URL USER PASSWORD PHONES MESSAGE [FILE...]");
@@ -60,6 +70,7 @@ namespace Example
             Console.WriteLine("  expressgst-company GST_USER GST_PASSWORD GPC_ID CAPTCHA_TEXT TOKEN");
             Console.WriteLine("  expressgst-gstr1|expressgst-gstr2 COMPANY_ID YEAR MONTH FILE TOKEN");
             Console.WriteLine("  gsp-search GSTIN");
+            Console.WriteLine("  icici-status AGGREGATOR CORP_ID USER_ID URN TRANSACTION_ID [TRANSACTION_ID...]");
             return 1;
         }
 

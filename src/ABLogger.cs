@@ -5,7 +5,8 @@ using System.Reflection;
 namespace Integration
 {
     /// <summary>
-    /// Appends one line per call to Logs/{name}{yyyyMMdd}.log beside the running program.
+    /// Appends one line per call to Logs/{name}{yyyyMMdd}.log beside the running program
+    /// (Integration{yyyyMMdd}.log for a blank name).
     /// </summary>
     public static class ABLogger
     {
@@ -30,7 +31,7 @@ namespace Integration
             lock (fileLock)
             {
                 Directory.CreateDirectory(folder);
-                File.AppendAllText(Path.Combine(folder, name + DateTime.Today.ToString("yyyyMMdd") + ".log"), line);
+                File.AppendAllText(Path.Combine(folder, (string.IsNullOrEmpty(name) ? "Integration" : name) + DateTime.Today.ToString("yyyyMMdd") + ".log"), line);
             }
         }
     }

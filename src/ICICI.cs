@@ -3,7 +3,12 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Web;
 using System.Security.Cryptography;
-using ABData;
+using System.Configuration;
+using System.IO;
+using System.Net;
+using System.Runtime.Serialization;
+using System.Security.Cryptography.X509Certificates;
+using System.Text;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Reflection;
@@ -93,6 +98,95 @@ namespace Integration
                 retobj.ReturnCode = IntegrationReturnCode.Ok;
                 return retobj;
             }//Payment_TransactionStatus
+
+            public enum EncryptionMode
+            {
+                Other
+            }
+
+            /// <summary>
+            /// The aggregator that the request carries as AGGRID; set by setAggregator.
+            /// </summary>
+            private static string AggrID;
+
+            private static void setAggregator(string aggregator)
+            {
+                AggrID = aggregator;
+            }
+
+            /// <summary>
+            /// Encrypts json with the bank's public certificate (RSA, PKCS#1 v1.5, base64 text),
+            /// posts it to the bank's address for action and gives back the reply body. A failure
+            /// comes back as text beginning "POSTERROR:".
+            /// </summary>
+            private static string postData(string json, string action)
+            {
+                try
+                {
+                    string body;
+                    using (RSA rsa = new X509Certificate2(SettingPath("ICICIBankCertificate")).GetRSAPublicKey())
+                    {
+                        body = Convert.ToBase64String(rsa.Encrypt(Encoding.UTF8.GetBytes(json), RSAEncryptionPadding.Pkcs1));
+                    }
+                    using (WebClient client = new WebClient())
+                    {
+                        client.Headers[HttpRequestHeader.ContentType] = "text/plain";
+                        return client.UploadString(ConfigurationManager.AppSettings["ICICIURL"].TrimEnd('/') + "/" + action, body);
+                    }
+                }
+                catch (Exception ex)
+                {
+                    return "POSTERROR:" + ex.Message;
+                }
+            }
+
+            /// <summary>
+            /// Decrypts the bank's base64 reply with the client's private key from its .pfx.
+            /// </summary>
+            private static string DecryptUsingCertificate(string data, EncryptionMode mode)
+            {
+                X509Certificate2 certificate = new X509Certificate2(SettingPath("ICICIClientPfx"), ConfigurationManager.AppSettings["ICICIClientPfxPassword"]);
+                using (RSA rsa = certificate.GetRSAPrivateKey())
+                {
+                    return Encoding.UTF8.GetString(rsa.Decrypt(Convert.FromBase64String(data.Trim()), RSAEncryptionPadding.Pkcs1));
+                }
+            }
+
+            /// <summary>
+            /// A file path from appSettings; a relative one is taken from the running program's folder.
+            /// </summary>
+            private static string SettingPath(string key)
+            {
+                return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, ConfigurationManager.AppSettings[key]);
+            }
+
+            [DataContract]
+            public class PaymentTransactionRequest
+            {
+                [DataMember]
+                public string Agregator;
+                [DataMember]
+                public string corp_id;
+                [DataMember]
+                public string user_id;
+                [DataMember]
+                public string urn;
+                [DataMember]
+                public string transaction_id;
+            }
+
+            [DataContract]
+            public class PaymentTransactionStatusResponse
+            {
+                [DataMember]
+                public IntegrationReturnCode ReturnCode;
+                [DataMember]
+                public string transaction_id;
+                [DataMember]
+                public string error_message;
+                [DataMember]
+                public string utr_no;
+            }
         }
     }
 }

@@ -11,7 +11,7 @@ namespace Stubs
             int port = args.Length > 0 ? int.Parse(args[0]) : 8085;
             StubServer server = new StubServer(port);
             server.Start();
-            Console.WriteLine("Stand-ins listening on http://127.0.0.1:" + port + "/ (whatsapp, expressgst, gsp)");
+            Console.WriteLine("Stand-ins listening on http://127.0.0.1:" + port + "/ (whatsapp, expressgst, gsp, icici)");
             Thread.Sleep(Timeout.Infinite);
         }
     }

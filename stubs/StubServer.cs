@@ -27,6 +27,7 @@ namespace Stubs
         public readonly WhatsAppStub WhatsApp = new WhatsAppStub();
         public readonly ExpressGstStub ExpressGst = new ExpressGstStub();
         public readonly GspStub Gsp = new GspStub();
+        public readonly IciciStub Icici = new IciciStub();
 
         private readonly HttpListener listener = new HttpListener();
 
@@ -101,6 +102,10 @@ namespace Stubs
             if (path.StartsWith(GspStub.Prefix))
             {
                 return Gsp.Handle(request);
+            }
+            if (path.StartsWith(IciciStub.Prefix))
+            {
+                return Icici.Handle(request);
             }
             return null;
         }
