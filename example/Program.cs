@@ -1,8 +1,13 @@
 // Runs one public job of the Integration library and prints what comes back:
 // mono example/bin/Debug/net48/Example.exe JOB ARGS...
 using System;
+using System.Collections.Generic;
+using System.Data;
+using System.IO;
 using System.Linq;
 using Integration;
+using Newtonsoft.Json;
+using static Integration.GSPIntegrationService.TaxPro.EInvoice;
 
 namespace Example
 {
@@ -60,6 +65,9 @@ namespace Example
                         urn = args[4],
                         transaction_id = id
                     }).ToList()));
+                case "einvoice":
+                    if (args.Length < 2) break;
+                    return EInvoice(args[1], args.Length > 2 ? (ProjectMode)Enum.Parse(typeof(ProjectMode), args[2]) : ProjectMode.GST);
             }
             Console.WriteLine("usage: Example.exe JOB ARGS...");
             Console.WriteLine("  whatsapp URL USER PASSWORD PHONES MESSAGE [FILE...]");
@@ -71,7 +79,31 @@ namespace Example
             Console.WriteLine("  expressgst-gstr1|expressgst-gstr2 COMPANY_ID YEAR MONTH FILE TOKEN");
             Console.WriteLine("  gsp-search GSTIN");
             Console.WriteLine("  icici-status AGGREGATOR CORP_ID USER_ID URN TRANSACTION_ID [TRANSACTION_ID...]");
+            Console.WriteLine("  einvoice FILE [GST|NonGST]");
             return 1;
+        }
+
+        /// <summary>
+        /// Checks the vouchers in a JSON file and prints each upload record and each result row.
+        /// </summary>
+        private static int EInvoice(string file, ProjectMode mode)
+        {
+            DataTable dtResult = new DataTable();
+            dtResult.Columns.Add("bill_no");
+            dtResult.Columns.Add("irn");
+            dtResult.Columns.Add("response");
+            string error_message;
+            List<UploadMain> uploads = GetEInvoice(JsonConvert.DeserializeObject<List<EInvoiceDataInput>>(File.ReadAllText(file)), dtResult, mode, out error_message);
+            Console.WriteLine("error_message: " + error_message);
+            foreach (UploadMain upload in uploads ?? new List<UploadMain>())
+            {
+                Console.WriteLine("upload " + upload.bill_id + ": " + IntegrationConvert.ClassToJson(upload));
+            }
+            foreach (DataRow row in dtResult.Rows)
+            {
+                Console.WriteLine("result " + row["bill_no"] + " (irn " + row["irn"] + "): " + ((string)row["response"]).Trim().Replace(Environment.NewLine, "; "));
+            }
+            return uploads == null ? 2 : 0;
         }
 
         /// <summary>
