@@ -9,6 +9,8 @@ using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Text;
 using System.Threading;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 
 namespace Stubs
 {
@@ -77,7 +79,8 @@ namespace Stubs
                 catch (Exception ex)
                 {
                     status = 500;
-                    body = "{\"error\":\"" + ex.Message.Replace("\"", "'") + "\"}";
+                    body = new JObject { ["error"] = ex.Message }.ToString(Formatting.None);
+                    Console.WriteLine("stubs: " + context.Request.Url.AbsolutePath + " failed: " + ex);
                 }
                 byte[] bytes = Encoding.UTF8.GetBytes(body);
                 context.Response.StatusCode = status;
@@ -91,7 +94,7 @@ namespace Stubs
         private string Route(HttpListenerRequest request)
         {
             string path = request.Url.AbsolutePath;
-            if (path.StartsWith("/whatsapp/"))
+            if (path.StartsWith(WhatsAppStub.Prefix))
             {
                 return WhatsApp.Handle(request);
             }

@@ -20,6 +20,7 @@ namespace Stubs
 
     public class WhatsAppStub
     {
+        public const string Prefix = "/whatsapp/";
         public string UserName = "wa-user";
         public string Password = "wa-secret";
         public readonly List<WhatsAppMessage> Messages = new List<WhatsAppMessage>();
