@@ -15,7 +15,7 @@ namespace Stubs
         public const string Prefix = "/gsp/";
         public string AspId = "1600000001";
         public string AspPassword = "asp-secret";
-        public readonly JArray Register = JArray.Parse(File.ReadAllText(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "taxpayers.json")));
+        public readonly JArray Register = JArray.Parse(File.ReadAllText(StubServer.FromBase("taxpayers.json")));
 
         /// <summary>
         /// GET .../search?aspid=&amp;password=&amp;Action=TP&amp;Gstin=: the taxpayer's record, or an error JSON.

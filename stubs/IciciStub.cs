@@ -20,10 +20,10 @@ namespace Stubs
         public string CorporateId = "CORP123456";
         public string UserId = "USER01";
         public string Urn = "URN0001";
-        public readonly JArray Book = JArray.Parse(File.ReadAllText(FromBase("icici-transactions.json")));
+        public readonly JArray Book = JArray.Parse(File.ReadAllText(StubServer.FromBase("icici-transactions.json")));
 
-        private readonly X509Certificate2 bankKey = new X509Certificate2(FromBase("keys/bank.pfx"), "bank-stub");
-        private readonly X509Certificate2 clientCertificate = new X509Certificate2(FromBase("keys/client.cer"));
+        private readonly X509Certificate2 bankKey = new X509Certificate2(StubServer.FromBase("keys/bank.pfx"), "bank-stub");
+        private readonly X509Certificate2 clientCertificate = new X509Certificate2(StubServer.FromBase("keys/client.cer"));
 
         /// <summary>
         /// POST .../TransactionInquiry: the payment's status from the book, encrypted for the client.
@@ -59,11 +59,6 @@ namespace Stubs
             {
                 return Convert.ToBase64String(rsa.Encrypt(Encoding.UTF8.GetBytes(answer.ToString(Formatting.None)), RSAEncryptionPadding.Pkcs1));
             }
-        }
-
-        private static string FromBase(string file)
-        {
-            return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, file);
         }
     }
 }

@@ -142,6 +142,14 @@ namespace Stubs
         }
 
         /// <summary>
+        /// A data file shipped beside the stand-ins' program.
+        /// </summary>
+        public static string FromBase(string file)
+        {
+            return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, file);
+        }
+
+        /// <summary>
         /// The request body as UTF-8 text.
         /// </summary>
         public static string ReadBody(HttpListenerRequest request)
