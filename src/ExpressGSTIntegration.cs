@@ -67,7 +67,7 @@ namespace Integration {
         }
         /// <summary>
         /// Sends one JSON request and returns the raw response body, or an empty string when the
-        /// POST fails or the GET gives no response.
+        /// request fails or the GET gives no response.
         /// </summary>
         private static string postData(url_type urltype, string dataString, string login_token = "") {
             string url = GetURL(urltype);
@@ -126,7 +126,7 @@ namespace Integration {
                     }
                 }
                 return myStr;
-            } catch (HttpException ex) {
+            } catch (WebException ex) {
                 ABLogger.LogException(MethodBase.GetCurrentMethod(), null, "Express GST : Exception: " + urltype.ToString() + " " + ex.Message + ", Ex.Data: " + ex.Data.ToString(), "ExpressGST");
             }
             return myStr;

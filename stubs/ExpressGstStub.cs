@@ -178,7 +178,7 @@ namespace Stubs
             string token = BearerToken(request);
             if (token == null)
             {
-                return Fail("Unauthenticated");
+                throw new UnauthorizedAccessException("Unauthenticated");
             }
             const string letters = "ABCDEFGHJKLMNPQRSTUVWXYZ23456789";
             string text = new string(Enumerable.Range(0, 6).Select(i => letters[random.Next(letters.Length)]).ToArray());
@@ -195,7 +195,7 @@ namespace Stubs
             ExpressGstCaptcha captcha;
             if (token == null)
             {
-                return Fail("Unauthenticated");
+                throw new UnauthorizedAccessException("Unauthenticated");
             }
             if (!Captchas.TryGetValue((string)body["gpc_id"] ?? "", out captcha) || captcha.token != token)
             {
@@ -220,7 +220,7 @@ namespace Stubs
             string token = BearerToken(request);
             if (token == null)
             {
-                return Fail("Unauthenticated");
+                throw new UnauthorizedAccessException("Unauthenticated");
             }
             List<StubFile> files = new List<StubFile>();
             NameValueCollection form = StubServer.ReadForm(request, files);

@@ -78,9 +78,10 @@ namespace Stubs
                 }
                 catch (Exception ex)
                 {
-                    status = 500;
+                    // A stand-in throws UnauthorizedAccessException for a request without valid credentials.
+                    status = ex is UnauthorizedAccessException ? 401 : 500;
                     body = new JObject { ["error"] = ex.Message }.ToString(Formatting.None);
-                    Console.WriteLine("stubs: " + context.Request.Url.AbsolutePath + " failed: " + ex);
+                    Console.WriteLine("stubs: " + context.Request.Url.AbsolutePath + " failed with " + status + ": " + (status == 401 ? ex.Message : ex.ToString()));
                 }
                 byte[] bytes = Encoding.UTF8.GetBytes(body);
                 context.Response.StatusCode = status;

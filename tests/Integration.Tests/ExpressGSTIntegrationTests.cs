@@ -109,6 +109,10 @@ namespace Integration.Tests
             IntegrationRetObject login = ExpressGSTIntegration.Login("9800000006", "not-the-password");
             Assert.Equal(IntegrationReturnCode.Error, login.ReturnCode);
             Assert.Equal("Error: The mobile number or password is not correct", login.Message);
+
+            IntegrationRetObject captcha = ExpressGSTIntegration.Captcha("not-a-token");
+            Assert.Equal(IntegrationReturnCode.Error, captcha.ReturnCode);
+            Assert.Equal("Blank Response from ExpressGST Captcha, login_token: not-a-token", captcha.Message);
         }
     }
 }
