@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
 using System.Runtime.Serialization;
 using static Integration.GSPIntegrationService.TaxPro.EInvoice;
 using static Integration.GSPIntegrationService.TaxPro.EWay;
@@ -118,9 +119,9 @@ namespace Integration
                                 }
                                 else
                                 {
-                                    // Dates are sent as day/month/year. For example, 5 March 2021
-                                    // becomes "05/03/2021".
-                                    upload.DocDtls.Dt = document.vdate.ToString("dd/MM/yyyy");
+                                    // Dates are sent as day/month/year with slashes, whatever the
+                                    // culture. For example, 5 March 2021 becomes "05/03/2021".
+                                    upload.DocDtls.Dt = document.vdate.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture);
                                 }
 
                                 //SellerDtls
@@ -412,14 +413,12 @@ namespace Integration
                                     else
                                     {
                                         upload.ExpDtls.ShipBNo = document.export_transporter_doc_no;
-                                        // An over-long shipping bill number is reported right away
-                                        // and then also by the final check, so this voucher can
-                                        // get two result rows. The date step that follows may set
-                                        // ShipBDt again after it was nulled here.
+                                        // An over-long shipping bill number is reported by the final
+                                        // check, in the voucher's one result row. The date step that
+                                        // follows may set ShipBDt again after it was nulled here.
                                         if (upload.ExpDtls.ShipBNo.Length < 1 || upload.ExpDtls.ShipBNo.Length > 20)
                                         {
                                             response = response + "Shipping Tracking No length should be between 1 to 20 only" + Environment.NewLine;
-                                            AddEWayResponse(dtResult, bill, document.irn, response);
                                             upload.ExpDtls.ShipBNo = null;
                                             upload.ExpDtls.ShipBDt = null;
                                         }
@@ -429,7 +428,7 @@ namespace Integration
                                         }
                                         else
                                         {
-                                            upload.ExpDtls.ShipBDt = document.export_transporter_doc_date.ToString("dd/MM/yyyy");
+                                            upload.ExpDtls.ShipBDt = document.export_transporter_doc_date.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture);
                                         }
                                     }
 
@@ -504,7 +503,7 @@ namespace Integration
                                     }
                                     else
                                     {
-                                        upload.EwbDtls.TransDocDt = document.transporter_doc_date.ToString("dd/MM/yyyy");
+                                        upload.EwbDtls.TransDocDt = document.transporter_doc_date.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture);
                                     }
                                     // For road transport, a missing vehicle number clears the mode
                                     // and all transport document fields, so no part-B details are
@@ -529,7 +528,7 @@ namespace Integration
                                     }
                                     else
                                     {
-                                        upload.EwbDtls.TransDocDt = document.transporter_doc_date.ToString("dd/MM/yyyy");
+                                        upload.EwbDtls.TransDocDt = document.transporter_doc_date.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture);
                                     }
                                     if (document.trans_mode == TransMode.Air)
                                     {
@@ -667,13 +666,13 @@ namespace Integration
                                     item.SgstAmt = Math.Round(det.sgst_tax_amount, 2);
                                     item.IgstAmt = Math.Round(det.igst_tax_amount, 2);
                                     // Under reverse charge, when no tax amount was recorded but
-                                    // the rate is not zero, the tax is worked out here. A
-                                    // different supply state gives IGST, and the same state splits
-                                    // the tax into CGST and SGST. For example, taxable 1000 at 18%
-                                    // gives IGST 180.00, or CGST 90.00 plus SGST 90.00.
+                                    // the rate is not zero, the tax is worked out here. A place of
+                                    // supply (Pos) in another state gives IGST, and the same state
+                                    // splits the tax into CGST and SGST. For example, taxable 1000
+                                    // at 18% gives IGST 180.00, or CGST 90.00 plus SGST 90.00.
                                     if (document.rcm_applicable == true && item.IgstAmt == 0 && item.SgstAmt == 0 && item.CgstAmt == 0 && det.tax_rate != 0)
                                     {
-                                        if (document.place_of_supply_state_code != document.location_state_code)
+                                        if (IntegrationConvert.ToInt32(upload.BuyerDtls.Pos) != document.location_state_code)
                                         {
                                             item.IgstAmt = Math.Round(det.taxable * det.tax_rate / 100, 2);
                                         }
@@ -701,9 +700,9 @@ namespace Integration
                                     item.StateCesAmt = 0;
                                     item.StateCesNonAdvlAmt = 0;
                                     // In GST mode, export lines total taxable plus tax_amount, and
-                                    // domestic lines total taxable plus the three GST parts,
-                                    // without cess. In the other mode, export lines total taxable
-                                    // only, and domestic lines add tax, cess and after-tax
+                                    // domestic lines total taxable plus the three GST parts, cess
+                                    // and after-tax charges. In the other mode, export lines total
+                                    // taxable only, and domestic lines add tax, cess and after-tax
                                     // charges.
                                     if (project_mode == ProjectMode.GST)
                                     {
@@ -713,7 +712,7 @@ namespace Integration
                                         }
                                         else
                                         {
-                                            item.TotItemVal = Math.Round(det.taxable + det.cgst_tax_amount + det.sgst_tax_amount + det.igst_tax_amount, 2);
+                                            item.TotItemVal = Math.Round(det.taxable + det.cgst_tax_amount + det.sgst_tax_amount + det.igst_tax_amount + det.cess_amount + det.othchrg_after_tax, 2);
                                         }
 
                                     }
@@ -757,8 +756,8 @@ namespace Integration
                                         }
                                         else
                                         {
-                                            item.BchDtls.ExpDt = det.batch_expiry_date.ToString("dd/MM/yyyy");
-                                            item.BchDtls.WrDt = det.batch_expiry_date.ToString("dd/MM/yyyy"); ;
+                                            item.BchDtls.ExpDt = det.batch_expiry_date.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture);
+                                            item.BchDtls.WrDt = det.batch_expiry_date.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture); ;
                                         }
                                     }
 

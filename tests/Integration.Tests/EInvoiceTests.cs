@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
 using System.Linq;
+using System.Threading;
 using Xunit;
 using static Integration.GSPIntegrationService.TaxPro.EInvoice;
 
@@ -69,6 +71,21 @@ namespace Integration.Tests
         }
 
         [Fact]
+        public void DatesKeepTheirSlashesUnderACultureWithAnotherSeparator()
+        {
+            CultureInfo culture = Thread.CurrentThread.CurrentCulture;
+            Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                Assert.Equal("05/03/2026", Run(ProjectMode.GST, Voucher("INV-007")).Single().DocDtls.Dt);
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+            }
+        }
+
+        [Fact]
         public void FaultyVouchersGoToTheResultTableAndNotToTheList()
         {
             EInvoiceDataInput notApproved = Voucher("INV-002");
@@ -108,17 +125,22 @@ namespace Integration.Tests
             EInvoiceDataInput otherState = Voucher("RCM-001");
             EInvoiceDataInput sameState = Voucher("RCM-002");
             sameState.place_of_supply_state_code = 29;
-            foreach (EInvoiceDataInput voucher in new[] { otherState, sameState })
+            EInvoiceDataInput partyInSameState = Voucher("RCM-003");
+            partyInSameState.place_of_supply_state_code = 0;
+            partyInSameState.party_state_code = 29;
+            foreach (EInvoiceDataInput voucher in new[] { otherState, sameState, partyInSameState })
             {
                 voucher.rcm_applicable = true;
                 voucher.detail.ForEach(d => d.igst_tax_amount = 0);
             }
 
-            List<UploadMain> result = Run(ProjectMode.GST, otherState, sameState);
+            List<UploadMain> result = Run(ProjectMode.GST, otherState, sameState, partyInSameState);
 
             Assert.Equal("Y", result[0].TranDtls.RegRev);
             Assert.Equal(new[] { 180m, 0m, 0m }, new[] { result[0].ItemList[0].IgstAmt, result[0].ItemList[0].CgstAmt, result[0].ItemList[0].SgstAmt });
             Assert.Equal(new[] { 0m, 90m, 90m }, new[] { result[1].ItemList[0].IgstAmt, result[1].ItemList[0].CgstAmt, result[1].ItemList[0].SgstAmt });
+            Assert.Equal("29", result[2].BuyerDtls.Pos);
+            Assert.Equal(new[] { 0m, 90m, 90m }, new[] { result[2].ItemList[0].IgstAmt, result[2].ItemList[0].CgstAmt, result[2].ItemList[0].SgstAmt });
         }
 
         [Fact]
@@ -141,12 +163,14 @@ namespace Integration.Tests
             line.discount_before_tax = 100;
             line.amount = 1100;
             line.rate = 366.67m;
+            line.cess_amount = 10;
+            line.othchrg_after_tax = 5;
 
             UploadItemDetail gst = Run(ProjectMode.GST, voucher).Single().ItemList[0];
             UploadItemDetail other = Run(ProjectMode.NonGST, voucher).Single().ItemList[0];
 
-            Assert.Equal(new[] { 1000m, 333.333m }, new[] { gst.TotAmt, gst.UnitPrice });
-            Assert.Equal(new[] { 1100m, 366.67m }, new[] { other.TotAmt, other.UnitPrice });
+            Assert.Equal(new[] { 1000m, 333.333m, 1095m }, new[] { gst.TotAmt, gst.UnitPrice, gst.TotItemVal });
+            Assert.Equal(new[] { 1100m, 366.67m, 1095m }, new[] { other.TotAmt, other.UnitPrice, other.TotItemVal });
         }
     }
 }
