@@ -56,9 +56,9 @@ namespace Integration
                     ABLogger.LogInfo(MethodInfo.GetCurrentMethod(), "********ICICI " + ex.Message, "ICIC"); return new IntegrationRetObject(IntegrationReturnCode.Error, ex.Message);
                 }
                 // Only a reply whose RESPONSE and STATUS both equal "Success", ignoring case,
-                // counts as Ok; in every other case STATUS, not RESPONSE, goes back as the error
-                // text.
-                if (sError.ToUpper() == "Success".ToUpper() && sTransactionStatus.ToUpper() == "Success".ToUpper())
+                // counts as Ok; in every other case, a missing RESPONSE too, STATUS, not
+                // RESPONSE, goes back as the error text.
+                if ((sError ?? "").ToUpper() == "Success".ToUpper() && (sTransactionStatus ?? "").ToUpper() == "Success".ToUpper())
                 {
                     ABLogger.LogInfo(MethodInfo.GetCurrentMethod(), "*****ICICI-Int : Transaction : Response Decrypted : " + sResult, "ICIC"); return new IntegrationRetObject(IntegrationReturnCode.Ok, sUTR);
                 }

@@ -44,7 +44,8 @@ namespace Stubs
             JToken payment = Book.FirstOrDefault(t => (string)t["id"] == (string)inquiry["UNIQUEID"]);
             if ((string)inquiry["AGGRID"] != AggregatorId || (string)inquiry["CORPID"] != CorporateId || (string)inquiry["USERID"] != UserId || (string)inquiry["URN"] != Urn)
             {
-                answer = new JObject { ["RESPONSE"] = "FAILURE", ["STATUS"] = "FAILURE", ["UTRNUMBER"] = "", ["MESSAGE"] = "Corporate not registered" };
+                // A refused corporate gets no RESPONSE field, only STATUS and MESSAGE.
+                answer = new JObject { ["STATUS"] = "FAILURE", ["MESSAGE"] = "Corporate not registered" };
             }
             else if (payment == null)
             {

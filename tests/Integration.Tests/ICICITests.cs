@@ -33,6 +33,20 @@ namespace Integration.Tests
         }
 
         [Fact]
+        public void ARefusedCorporateIsAnErrorForEachPaymentAndTheLoopGoesOn()
+        {
+            PaymentTransactionRequest first = Request("5f2b9c7e-1a2d-4e8f-9b3c-6d7e8f9a0b1c");
+            PaymentTransactionRequest second = Request("a81c3f0e-6b7d-4c2a-9e5f-1d3b7c9e2a4f");
+            first.corp_id = second.corp_id = "CORP999999";
+
+            IntegrationRetObject ret = Payment_TransactionStatus(new List<PaymentTransactionRequest> { first, second });
+
+            JObject[] statuses = JArray.Parse(ret.JsonDataTable).Cast<JObject>().ToArray();
+            Assert.Equal(new[] { (int)IntegrationReturnCode.Error, (int)IntegrationReturnCode.Error }, statuses.Select(s => (int)s["ReturnCode"]));
+            Assert.Equal(new[] { "FAILURE", "FAILURE" }, statuses.Select(s => (string)s["error_message"]));
+        }
+
+        [Fact]
         public void AnEmptyListIsRefused()
         {
             Assert.Equal("Invalid Input: lstInfo", Payment_TransactionStatus(new List<PaymentTransactionRequest>()).Message);
