@@ -89,13 +89,12 @@ namespace Integration
                 // Timeout is in milliseconds: 12,000,000 ms is 200 minutes, so a stalled gateway
                 // holds the caller that long.
                 request.Timeout = 12000000;
-                // ASCII maps each char to one byte, so yBytes.Length equals dataString.Length and
-                // the ContentLength below matches.
-                byte[] yBytes = System.Text.Encoding.ASCII.GetBytes(dataString);
+                // UTF-8 keeps non-ASCII names and addresses; ContentLength is the byte count.
+                byte[] yBytes = System.Text.Encoding.UTF8.GetBytes(dataString);
                 // An empty payload skips the body, and no request stream is opened.
                 if (dataString.Length > 0)
                 {
-                    request.ContentLength = dataString.Length;
+                    request.ContentLength = yBytes.Length;
                     System.IO.Stream os = request.GetRequestStream();
                     os.Write(yBytes, 0, yBytes.Length);
                     os.Close();
