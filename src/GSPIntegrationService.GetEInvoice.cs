@@ -339,7 +339,6 @@ namespace Integration
                                 }
 
                                 //ShipDtls
-                                bool flag = true;
                                 // The shipping state name decides whether ShipDtls is sent at all.
                                 // If it is blank, the whole block is dropped even if other
                                 // shipping fields are filled.
@@ -376,7 +375,7 @@ namespace Integration
                                     }
                                     // "URP" is accepted as a shipping GSTIN even though it is not
                                     // 15 characters long.
-                                    if (flag == true && upload.ShipDtls.Gstin.Length != 15 && upload.ShipDtls.Gstin != "URP")
+                                    if (upload.ShipDtls.Gstin.Length != 15 && upload.ShipDtls.Gstin != "URP")
                                     {
                                         response = response + "Shipping GSTIN length should be 15 only " + Environment.NewLine;
                                     }
@@ -635,7 +634,7 @@ namespace Integration
                                     {
                                         if (item.Qty != 0)
                                         {
-                                            item.UnitPrice = Math.Round((item.TotAmt) / (item.Qty), 3);
+                                            item.UnitPrice = Math.Round(item.TotAmt / item.Qty, 3);
                                         }
                                         else
                                         {
@@ -757,7 +756,7 @@ namespace Integration
                                         else
                                         {
                                             item.BchDtls.ExpDt = det.batch_expiry_date.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture);
-                                            item.BchDtls.WrDt = det.batch_expiry_date.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture); ;
+                                            item.BchDtls.WrDt = det.batch_expiry_date.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture);
                                         }
                                     }
 
