@@ -26,51 +26,51 @@ namespace Integration {
                 // as the message.
                 if (url.StartsWith("Error")) { return new IntegrationRetObject(IntegrationReturnCode.Error, url); }
                
-                string payload = postData(url, "",requestType.Get); //requestType.Get
+                string payload = postData(url, "",requestType.Get);
 
-                SearchTaxPayerResponse STPR = new SearchTaxPayerResponse();
-                String J_String = "";
+                SearchTaxPayerResponse taxPayer = new SearchTaxPayerResponse();
+                String summary = "";
                 // Only a payload containing "lgnm" is parsed; anything else, including an error
                 // body or empty reply, returns Ok with empty description and an empty record.
                 if (!String.IsNullOrWhiteSpace(payload) && payload.Contains("lgnm")) { 
                     dynamic data = IntegrationConvert.JsonToDynamicObject(payload);
                     if (data != null)
                     {
-                        J_String += String.Concat("Company Name: " + IntegrationConvert.ToString(data.tradeNam), Environment.NewLine);
-                        J_String += String.Concat("GSTN No: " + IntegrationConvert.ToString(data.gstin), Environment.NewLine);
-                        J_String += String.Concat("Reg. Date: " + IntegrationConvert.ToString(data.rgdt), Environment.NewLine);
-                        J_String += String.Concat("Status: " + IntegrationConvert.ToString(data.sts) + " Type: " + IntegrationConvert.ToString(data.dty), Environment.NewLine);
+                        summary += String.Concat("Company Name: " + IntegrationConvert.ToString(data.tradeNam), Environment.NewLine);
+                        summary += String.Concat("GSTN No: " + IntegrationConvert.ToString(data.gstin), Environment.NewLine);
+                        summary += String.Concat("Reg. Date: " + IntegrationConvert.ToString(data.rgdt), Environment.NewLine);
+                        summary += String.Concat("Status: " + IntegrationConvert.ToString(data.sts) + " Type: " + IntegrationConvert.ToString(data.dty), Environment.NewLine);
                         // The readable summary lists address parts in a different order from the
                         // record's address field below.
-                        J_String += "Address: " + IntegrationConvert.ToString(data.pradr.addr.bnm) + " " + IntegrationConvert.ToString(data.pradr.addr.flno) + " " + IntegrationConvert.ToString(data.pradr.addr.st) + Environment.NewLine
+                        summary += "Address: " + IntegrationConvert.ToString(data.pradr.addr.bnm) + " " + IntegrationConvert.ToString(data.pradr.addr.flno) + " " + IntegrationConvert.ToString(data.pradr.addr.st) + Environment.NewLine
                             + IntegrationConvert.ToString(data.pradr.addr.loc) + " " + IntegrationConvert.ToString(data.pradr.addr.bno) + Environment.NewLine
                             + IntegrationConvert.ToString(data.pradr.addr.dst) + " " + IntegrationConvert.ToString(data.pradr.addr.stcd) + Environment.NewLine
                             + IntegrationConvert.ToString(data.pradr.addr.city) + " " + IntegrationConvert.ToString(data.pradr.addr.pncd);
 
-                        STPR.description = J_String;
-                        STPR.company_name = IntegrationConvert.ToString(data.tradeNam);
-                        STPR.contact_person = IntegrationConvert.ToString(data.lgnm);
-                        STPR.gstin = IntegrationConvert.ToString(data.gstin);
-                        STPR.reg_date = IntegrationConvert.ToString(data.rgdt);
-                        STPR.status = IntegrationConvert.ToString(data.sts);
-                        STPR.gst_type = IntegrationConvert.ToString(data.dty);
-                        STPR.address = IntegrationConvert.ToString(data.pradr.addr.bno) + " " + IntegrationConvert.ToString(data.pradr.addr.flno) + " " + IntegrationConvert.ToString(data.pradr.addr.bnm) + Environment.NewLine
+                        taxPayer.description = summary;
+                        taxPayer.company_name = IntegrationConvert.ToString(data.tradeNam);
+                        taxPayer.contact_person = IntegrationConvert.ToString(data.lgnm);
+                        taxPayer.gstin = IntegrationConvert.ToString(data.gstin);
+                        taxPayer.reg_date = IntegrationConvert.ToString(data.rgdt);
+                        taxPayer.status = IntegrationConvert.ToString(data.sts);
+                        taxPayer.gst_type = IntegrationConvert.ToString(data.dty);
+                        taxPayer.address = IntegrationConvert.ToString(data.pradr.addr.bno) + " " + IntegrationConvert.ToString(data.pradr.addr.flno) + " " + IntegrationConvert.ToString(data.pradr.addr.bnm) + Environment.NewLine
                             + IntegrationConvert.ToString(data.pradr.addr.st) + " " + IntegrationConvert.ToString(data.pradr.addr.loc) + Environment.NewLine
                             + IntegrationConvert.ToString(data.pradr.addr.stcd) + " " + IntegrationConvert.ToString(data.pradr.addr.city) + " " + IntegrationConvert.ToString(data.pradr.addr.pncd);
-                        STPR.state_code = IntegrationConvert.ToString(data.pradr.addr.stcd);
+                        taxPayer.state_code = IntegrationConvert.ToString(data.pradr.addr.stcd);
                         // state_id carries the same state code as state_code.
-                        STPR.state_id = STPR.state_code; 
-                        STPR.city = IntegrationConvert.ToString(data.pradr.addr.city);
-                        STPR.pincode =IntegrationConvert.ToString(data.pradr.addr.pncd);
+                        taxPayer.state_id = taxPayer.state_code; 
+                        taxPayer.city = IntegrationConvert.ToString(data.pradr.addr.city);
+                        taxPayer.pincode =IntegrationConvert.ToString(data.pradr.addr.pncd);
                         // The tax account number is the ten characters after the two-character
                         // state prefix; a gstin shorter than 12 characters throws here.
-                        STPR.pan = STPR.gstin.Substring(2, 10);
+                        taxPayer.pan = taxPayer.gstin.Substring(2, 10);
                     }
                 }
                
                 // JsonDataTableExtn holds the serialised record and JsonDataTable the readable
                 // summary text.
-                return new IntegrationRetObject(IntegrationReturnCode.Ok,"") { JsonDataTableExtn = IntegrationConvert.ClassToJson(STPR), JsonDataTable = J_String};
+                return new IntegrationRetObject(IntegrationReturnCode.Ok,"") { JsonDataTableExtn = IntegrationConvert.ClassToJson(taxPayer), JsonDataTable = summary};
             }
         }
         #endregion
