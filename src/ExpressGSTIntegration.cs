@@ -71,7 +71,7 @@ namespace Integration {
         /// </summary>
         private static string postData(url_type urltype, string dataString, string login_token = "") {
             string url = GetURL(urltype);
-            string myStr = string.Empty;
+            string responseText = string.Empty;
             try {
                 ABLogger.LogInfo(MethodBase.GetCurrentMethod(), "urltype: " + urltype.ToString(), "ExpressGSTPost_");
 
@@ -110,9 +110,8 @@ namespace Integration {
                         using (var streamWriter = new StreamWriter(req.GetRequestStream())) {
                             streamWriter.Write(dataString);
                         }
-                        myStr = string.Empty;
                         using (var streamReader = new StreamReader(req.GetResponse().GetResponseStream())) {
-                            myStr = streamReader.ReadToEnd();
+                            responseText = streamReader.ReadToEnd();
                         }
                     } catch (Exception ex) {
                         ABLogger.LogException(MethodBase.GetCurrentMethod(), null, "Express GST : Exception: " + urltype.ToString() + " " + ex.Message + ", Ex.Data: " + ex.Data.ToString(), "ExpressGST");
@@ -121,15 +120,15 @@ namespace Integration {
                     WebResponse resp = req.GetResponse();
                     if (resp != null) {
                         using (var streamReader = new StreamReader(resp.GetResponseStream())) {
-                            myStr = streamReader.ReadToEnd();
+                            responseText = streamReader.ReadToEnd();
                         }
                     }
                 }
-                return myStr;
+                return responseText;
             } catch (WebException ex) {
                 ABLogger.LogException(MethodBase.GetCurrentMethod(), null, "Express GST : Exception: " + urltype.ToString() + " " + ex.Message + ", Ex.Data: " + ex.Data.ToString(), "ExpressGST");
             }
-            return myStr;
+            return responseText;
         }
         /// <summary>
         /// Sends the return file as multipart form data with company_id, year and month as form
