@@ -22,7 +22,7 @@ namespace Integration
 
             try
             {
-                var test = Encoding.UTF8.GetBytes(dataString);
+                var bytes = Encoding.UTF8.GetBytes(dataString);
                 // This sets TLS 1.2 process-wide and replaces any protocols configured elsewhere,
                 // since .NET Framework 4.5.2 may not offer TLS 1.2 by default.
                 ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Tls12;
@@ -32,10 +32,10 @@ namespace Integration
                 request.Method = "POST";
                 // The length is the UTF-8 byte count, not dataString.Length, so non-ASCII text is
                 // not cut short.
-                request.ContentLength = test.Length;
+                request.ContentLength = bytes.Length;
                 request.Headers.Add("Authorization", "Basic <BASIC_AUTH_CREDENTIALS>");
                 dataStream = request.GetRequestStream();
-                dataStream.Write(test, 0, test.Length);
+                dataStream.Write(bytes, 0, bytes.Length);
                 dataStream.Close();
 
                 response = request.GetResponse();
@@ -72,7 +72,6 @@ namespace Integration
         public static void SendWhatsAppMessage(RequestInfo info)
         {
             var client = new RestClient(info.url);
-            var request = new RestRequest(Method.POST);
 
             // Split comma-separated phone numbers
             var phoneNumbers = info.phone_no.Split(',');
@@ -121,7 +120,7 @@ namespace Integration
                 {
                     // A fresh request is built per batch so that parameters and files from the
                     // individuals batch never carry into the groups batch.
-                    request = new RestRequest(Method.POST);
+                    var request = new RestRequest(Method.POST);
                     request.RequestFormat = DataFormat.Json;
                     request.Timeout = 30000;
 
@@ -167,10 +166,10 @@ namespace Integration
                     }
 
                     // Execute request for this batch
-                    IRestResponse response = client.Execute(request);
+                    client.Execute(request);
                 }
             }
-            catch(Exception ex)
+            catch (Exception)
             {
             }
         }
