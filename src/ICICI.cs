@@ -19,7 +19,10 @@ namespace Integration
     {
         public static partial class ICICI
         {
-            // Accept the PaymentTransactionRequest object directly
+            /// <summary>
+            /// Asks the bank for one payment's status; Ok carries the UTR number as Message, Error
+            /// the bank's STATUS or the failure text.
+            /// </summary>
             public static IntegrationRetObject TransactionEnquiry(PaymentTransactionRequest info)
             {
                 // The aggregator must be set before AggrID is read for the request body.
